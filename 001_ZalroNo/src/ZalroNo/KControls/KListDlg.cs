@@ -1,0 +1,194 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
+using ZalroNo.KResources;
+
+namespace ZalroNo.KControls
+{
+    public partial class KListDlg : KDialog
+    {
+        List<string> items = new List<string>();
+        private bool singleSelect = true;
+        private string dlgTitle = String.Empty;
+        private string dlgText = String.Empty;
+        private int numColumns = 1;
+        private System.Drawing.Rectangle itemBounds = new Rectangle(0, 0, 150, 30);
+        private List<KToggle> lstItems = new List<KToggle>();
+        private int currentSelection = -1;
+
+        /// <summary>
+        /// The items are copied, so later changes to the caller's list do not reach the dialog.
+        /// </summary>
+        public KListDlg(List<string> lst, string title, string listTitle, bool singleselect = true)
+        {
+            InitializeComponent();
+            items.AddRange(lst);
+            singleSelect = singleselect;
+            dlgTitle = title;
+            dlgText = listTitle;
+        }
+
+        /// <summary>
+        /// Read only on Load, so it must be set before the dialog is shown.
+        /// </summary>
+        public void SetNumColumns(int num)
+        {
+            numColumns = num;
+        }
+
+        /// <summary>
+        /// Stored and applied on Load; -1 leaves nothing preselected.
+        /// </summary>
+        public void SetCurrentSelection(int num)
+        {
+            currentSelection = num;
+        }
+
+        public void SetItemBounds(Rectangle rect)
+        {
+            itemBounds = rect;
+        }
+
+        /// <summary>
+        /// Returns the position in the original list order, or -1 when nothing is selected.
+        /// </summary>
+        public int GetSelectedIndex()
+        {
+            for (int i = 0; i < lstItems.Count; i++)
+            {
+                if (lstItems[i].Selected)
+                    return i;
+            }
+
+            return -1;
+        }
+
+        private void KListDlg_Load(object sender, EventArgs e)
+        {
+            this.Text = dlgTitle;
+            lblList.Text = dlgText;
+
+            // Hidden while the nested panels are rebuilt and filled, then shown again once they
+            // are sized.
+            lbItems.Visible = false;
+
+            lbItems.AutoSize = false;
+            lbItems.AutoSizeMode = AutoSizeMode.GrowAndShrink;
+            lbItems.Controls.Clear();
+            lbItems.RowCount = 0;
+            lbItems.ColumnCount = 1;
+            lbItems.RowStyles.Clear();
+            lbItems.ColumnStyles.Clear();
+            lbItems.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
+            lbItems.RowCount += 1;
+            lbItems.RowStyles.Add(new RowStyle(SizeType.AutoSize));
+
+            TableLayoutPanel noCol = new TableLayoutPanel();
+            TableLayoutPanel noRow = new TableLayoutPanel();
+
+            noCol.AutoSize = false;
+            noCol.AutoSizeMode = AutoSizeMode.GrowAndShrink;
+            noCol.RowCount = 0;
+            noCol.ColumnCount = numColumns;
+            noCol.RowStyles.Clear();
+            noCol.ColumnStyles.Clear();
+
+            for (int i = 0; i < numColumns; i++)
+                noCol.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
+
+            noCol.BackColor = Color.White;
+
+            noRow.AutoSize = false;
+            noRow.AutoSizeMode = AutoSizeMode.GrowAndShrink;
+            noRow.RowCount = 1;
+            noRow.RowStyles.Clear();
+            noRow.RowStyles.Add(new RowStyle(SizeType.AutoSize));
+            noRow.ColumnCount = 1;
+            noRow.ColumnStyles.Clear();
+            noRow.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
+            noRow.CellBorderStyle = TableLayoutPanelCellBorderStyle.None;
+            noRow.BackColor = Color.White;
+
+            // Integer division caps how many rows are added; for example 7 items in 2 columns
+            // gives 3. A column count of zero throws DivideByZeroException.
+            int noToggles = items.Count / numColumns;
+
+            int r = 0;
+            int c = 0;
+
+            for (int i = 0; i < items.Count; i++)
+            {
+                if (noCol.RowCount < noToggles)
+                {
+                    noCol.RowCount++;
+                    noCol.RowStyles.Add(new RowStyle(SizeType.AutoSize));
+                }
+
+                    KToggle tgl = new KToggle();
+                    tgl.SetBounds(itemBounds.X, itemBounds.Y, itemBounds.Width, itemBounds.Height);
+                    tgl.addLabel(items[i], StringAlignment.Center, StringAlignment.Center, false);
+                    tgl.selectedClick += selectItem;
+
+                    noCol.Controls.Add(tgl, c, r);
+                    lstItems.Add(tgl);
+
+                r++;
+
+                // The column advances once r passes the outer panel's row count, which is set to 1
+                // above.
+                if (r > lbItems.RowCount)
+                {
+                    c++;
+                    r = 0;
+                }
+            }
+
+            // AutoSize is turned on only after every toggle is added, so each panel sizes itself
+            // to its full content.
+            noCol.AutoSize = true;
+
+            noRow.Controls.Add(noCol);
+            noRow.AutoSize = true;
+
+            lbItems.Controls.Add(noRow);
+            lbItems.AutoSize = true;
+
+            lbItems.Visible = true;
+
+            // The form is sized from the measured list plus room for the title and buttons; for
+            // example, a 300x200 list gives a 350x350 form.
+            this.Size = new System.Drawing.Size(lbItems.Size.Width + 50, lbItems.Size.Height + 150);
+
+            // Applied after the toggles exist. The index must be below the item count or the list
+            // indexer throws.
+            if (currentSelection >= 0)
+                lstItems[currentSelection].Selected = true;
+
+        }
+
+        private void selectItem(object sender)
+        {
+            KToggle tgl = (KToggle)sender;
+
+            // Clearing every toggle before setting the clicked one keeps at most one selected.
+            foreach(KToggle tgl1 in lstItems)
+               tgl1.Selected = false;
+
+            tgl.Selected = true;
+        }
+
+        private void cancelButton_Click(object sender, EventArgs e)
+        {
+            this.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+            this.Close();
+        }
+
+        private void okButton_Click(object sender, EventArgs e)
+        {
+            this.DialogResult = System.Windows.Forms.DialogResult.OK;
+            this.Close();
+        }
+
+    }
+}
