@@ -337,8 +337,10 @@ namespace kPacketRead
         {
             var result = kPacketReader.FileType.UNKNOWN;
 
-            // The match is against the enum member names.
-            Enum.TryParse<kPacketReader.FileType>(type, out result);
+            // The match is against the enum member names. TryParse gives the first member on a
+            // failed match, so UNKNOWN is set again.
+            if (!Enum.TryParse<kPacketReader.FileType>(type, out result))
+                result = kPacketReader.FileType.UNKNOWN;
             return result;
         }
 
