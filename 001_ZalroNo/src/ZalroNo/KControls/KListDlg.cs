@@ -133,14 +133,13 @@ namespace ZalroNo.KControls
                     noCol.Controls.Add(tgl, c, r);
                     lstItems.Add(tgl);
 
-                r++;
+                c++;
 
-                // The column advances once r passes the outer panel's row count, which is set to 1
-                // above.
-                if (r > lbItems.RowCount)
+                // The items fill a row of numColumns toggles, then the next row.
+                if (c >= numColumns)
                 {
-                    c++;
-                    r = 0;
+                    r++;
+                    c = 0;
                 }
             }
 

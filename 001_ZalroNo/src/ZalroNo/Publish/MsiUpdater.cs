@@ -331,7 +331,7 @@ namespace ZalroNo.Publish
                 Installer installer = installerObj as Installer;
                 Database database = installer.OpenDatabase(msiFile, 0);
                 string sql = "SELECT Value FROM Property WHERE Property=?";
-                View view = database.OpenView(sql);
+                WindowsInstaller.View view = database.OpenView(sql);
                 Record parameters = installer.CreateRecord(1);
                 parameters[1] = property;
                 view.Execute(parameters);

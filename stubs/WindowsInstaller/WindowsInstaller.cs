@@ -1,0 +1,30 @@
+// Stand-in for the Windows Installer COM interop types that ZalroNo.Publish.MsiUpdater uses to read an .msi's
+// properties. Windows Installer is not on these machines and no COM class is registered for
+// "WindowsInstaller.Installer", so only the interfaces are here; MsiUpdater then reads the version from the
+// .txt file beside the installer.
+namespace WindowsInstaller
+{
+    public interface Record
+    {
+        string this[int field] { get; set; }
+    }
+
+    public interface View
+    {
+        void Execute(Record parameters);
+
+        Record Fetch();
+    }
+
+    public interface Database
+    {
+        View OpenView(string sql);
+    }
+
+    public interface Installer
+    {
+        Database OpenDatabase(string databasePath, object openMode);
+
+        Record CreateRecord(int count);
+    }
+}
