@@ -23,15 +23,14 @@ namespace Tests
         private Process socat;
         public string SerialPort;
 
-        public TestDevice(bool serial = false, bool secure = false)
+        /// <param name="serialLink">The cable's end for the program, for a device on a serial port too.</param>
+        public TestDevice(string serialLink = null, bool secure = false)
         {
             string devicePort = null;
-            if (serial)
+            if (serialLink != null)
             {
-                string dir = Path.Combine(Path.GetTempPath(), "pty_" + Guid.NewGuid().ToString("N"));
-                Directory.CreateDirectory(dir);
-                SerialPort = Path.Combine(dir, "ttyUSB7");
-                devicePort = Path.Combine(dir, "device");
+                SerialPort = serialLink;
+                devicePort = Path.Combine(Path.GetTempPath(), "device_" + Guid.NewGuid().ToString("N"));
                 socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + SerialPort + " pty,raw,echo=0,link=" + devicePort) { UseShellExecute = false });
                 for (int i = 0; i < 50 && !(File.Exists(SerialPort) && File.Exists(devicePort)); i++)
                     Thread.Sleep(100);
@@ -133,7 +132,7 @@ namespace Tests
         [Fact]
         public void SerialPtyConnects()
         {
-            using (var device = new TestDevice(serial: true))
+            using (var device = new TestDevice(Path.Combine(Path.GetTempPath(), "ttyUSB_" + Guid.NewGuid().ToString("N"))))
             {
                 var connection = new ConnectionSerial();
                 var parameters = new ConnectionParamSerial() { Port = device.SerialPort, baud = 115200, connection_type = CONNECTION_TYPE.COM, hasReceiveThread = true };

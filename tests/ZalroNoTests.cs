@@ -18,56 +18,32 @@ using ZalroNo.Publish;
 
 namespace Tests
 {
-    public static class Ui
-    {
-        public static IEnumerable<Control> All(Control parent)
-        {
-            foreach (Control c in parent.Controls)
-            {
-                yield return c;
-                foreach (Control inner in All(c))
-                    yield return inner;
-            }
-        }
-
-        /// <summary>
-        /// Clicks a control as the mouse does, through its protected OnClick.
-        /// </summary>
-        public static void Click(Control control)
-        {
-            typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { EventArgs.Empty });
-            Application.DoEvents();
-        }
-
-        public static KButton Button(Control parent, string text)
-        {
-            return All(parent).OfType<KButton>().First(b => b.ButtonText == text);
-        }
-    }
-
     public class ZalroNoTests
     {
         [Fact]
         public void ListDialogSelectsOneItemInItsColumns()
         {
-            var dlg = new KListDlg(new List<string> { "One", "Two", "Three", "Four", "Five" }, "Pick", "Choose", true);
-            dlg.SetNumColumns(2);
-            dlg.SetCurrentSelection(1);
-            dlg.Show();
-            Application.DoEvents();
+            Ui.Run(() =>
+            {
+                var dlg = new KListDlg(new List<string> { "One", "Two", "Three", "Four", "Five" }, "Pick", "Choose", true);
+                dlg.SetNumColumns(2);
+                dlg.SetCurrentSelection(1);
+                dlg.Show();
+                Application.DoEvents();
 
-            var toggles = Ui.All(dlg).OfType<KToggle>().ToList();
-            Assert.Equal(5, toggles.Count);
-            Assert.Equal(1, dlg.GetSelectedIndex());
-            var table = (TableLayoutPanel)toggles[0].Parent;
-            Assert.Equal(new TableLayoutPanelCellPosition(1, 1), table.GetPositionFromControl(toggles[3]));
+                var toggles = Ui.All(dlg).OfType<KToggle>().ToList();
+                Assert.Equal(5, toggles.Count);
+                Assert.Equal(1, dlg.GetSelectedIndex());
+                var table = (TableLayoutPanel)toggles[0].Parent;
+                Assert.Equal(new TableLayoutPanelCellPosition(1, 1), table.GetPositionFromControl(toggles[3]));
 
-            Ui.Click(toggles[3]);
-            Assert.Equal(3, dlg.GetSelectedIndex());
-            Assert.Single(toggles, t => t.Selected);
+                Ui.Click(toggles[3]);
+                Assert.Equal(3, dlg.GetSelectedIndex());
+                Assert.Single(toggles, t => t.Selected);
 
-            Ui.Click(Ui.Button(dlg, "OK"));
-            Assert.Equal(DialogResult.OK, dlg.DialogResult);
+                Ui.Click(Ui.Button(dlg, "OK"));
+                Assert.Equal(DialogResult.OK, dlg.DialogResult);
+            });
         }
 
         [Fact]
@@ -156,38 +132,41 @@ namespace Tests
         [Fact]
         public void UpdateDialogSaysWhatTheCheckFound()
         {
-            var workDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Test Publisher", "Test Product Update");
-            if (Directory.Exists(workDir))
-                Directory.Delete(workDir, true);
+            Ui.Run(() =>
+            {
+                var workDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Test Publisher", "Test Product Update");
+                if (Directory.Exists(workDir))
+                    Directory.Delete(workDir, true);
 
-            var dialog = new AppVersionUpdaterDialog("Test Product", "Test Publisher");
-            var listener = ServeUpdate("99.0.0.0", DateTime.Now.AddMinutes(-5));
-            try
-            {
-                dialog.CheckForUpdate();
-                Assert.True(MsiUpdater.IsNewVersionAvailable);
-                Assert.Contains("A new version 99.0.0.0 is available", Status(dialog));
-                Assert.Equal("99.0.0.0", File.ReadAllText(Path.Combine(workDir, "kUpload.txt")));
-                Assert.True(File.Exists(Path.Combine(workDir, "kUpload.exe")));
-                Assert.True(Ui.Button(dialog, "Update").ButtonEnabled);
-            }
-            finally
-            {
-                listener.Close();
-            }
+                var dialog = new AppVersionUpdaterDialog("Test Product", "Test Publisher");
+                var listener = ServeUpdate("99.0.0.0", DateTime.Now.AddMinutes(-5));
+                try
+                {
+                    dialog.CheckForUpdate();
+                    Assert.True(MsiUpdater.IsNewVersionAvailable);
+                    Assert.Contains("A new version 99.0.0.0 is available", Status(dialog));
+                    Assert.Equal("99.0.0.0", File.ReadAllText(Path.Combine(workDir, "kUpload.txt")));
+                    Assert.True(File.Exists(Path.Combine(workDir, "kUpload.exe")));
+                    Assert.True(Ui.Button(dialog, "Update").ButtonEnabled);
+                }
+                finally
+                {
+                    listener.Close();
+                }
 
-            listener = ServeUpdate("0.0.0.1", DateTime.Now.AddMinutes(-1));
-            try
-            {
-                dialog.CheckForUpdate();
-                Assert.True(MsiUpdater.IsUpToDate);
-                Assert.Contains("is up to date", Status(dialog));
-                Assert.False(Ui.Button(dialog, "Update").ButtonEnabled);
-            }
-            finally
-            {
-                listener.Close();
-            }
+                listener = ServeUpdate("0.0.0.1", DateTime.Now.AddMinutes(-1));
+                try
+                {
+                    dialog.CheckForUpdate();
+                    Assert.True(MsiUpdater.IsUpToDate);
+                    Assert.Contains("is up to date", Status(dialog));
+                    Assert.False(Ui.Button(dialog, "Update").ButtonEnabled);
+                }
+                finally
+                {
+                    listener.Close();
+                }
+            });
         }
     }
 }
