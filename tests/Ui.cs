@@ -52,7 +52,7 @@ namespace Tests
                     }
                     done.Set();
                 });
-                if (!done.Wait(TimeSpan.FromMinutes(1)))
+                if (!done.Wait(TimeSpan.FromSeconds(40)))
                     throw new TimeoutException("The test's forms did not finish within a minute.");
             }
             if (failure != null)
@@ -127,14 +127,21 @@ namespace Tests
                 {
                     if (!form.Modal || !form.Visible || answered.Contains(form))
                         continue;
-                    if (answer != null && answer(form))
-                        answered.Add(form);
-                    else if (form is MessageDialog)
+                    // Answered from the form's message loop, not inside this tick, so that a
+                    // dialog the answer opens is answered too.
+                    answered.Add(form);
+                    form.BeginInvoke(new Action(() =>
                     {
-                        answered.Add(form);
-                        Texts.Add(Ui.All(form).OfType<Label>().First().Text);
-                        form.DialogResult = result;
-                    }
+                        if (answer != null && answer(form))
+                            return;
+                        if (form is MessageDialog)
+                        {
+                            Texts.Add(Ui.All(form).OfType<Label>().First().Text);
+                            form.DialogResult = result;
+                        }
+                        else
+                            answered.Remove(form);
+                    }));
                 }
             };
             timer.Start();

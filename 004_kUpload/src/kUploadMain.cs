@@ -412,6 +412,10 @@ namespace kUpload
         {
             if (ValidateFields(true))
             {
+                // The reply to the unit name carries the machine number into ed_kid, so the K-NET
+                // ID to save is taken first.
+                bool kidWasChanged = ed_kid.TextWasChanged;
+                string kid = ed_kid.EditText;
                 if (ed_unitname.TextWasChanged)
                 {
                     string[] par = { ed_unitname.EditText };
@@ -452,9 +456,9 @@ namespace kUpload
                     string[] par = { "TCP", ed_tcp_local.EditText };
                     currentConnection.SendCommand("NET_PORT", par, false);
                 }
-                if (ed_kid.TextWasChanged)
+                if (kidWasChanged)
                 {
-                    string[] par = { ed_kid.EditText };
+                    string[] par = { kid };
                     // After the machine number changes, UNIT_NAME is queried again, because its
                     // reply also carries the device ID shown in ed_kid. An empty reply counts as a
                     // failure here, unlike the name and gateway checks above.

@@ -52,6 +52,11 @@ namespace KComm.Connections
         /// </summary>
         public byte DataEndByte = (byte)'\n';
 
+        /// <summary>
+        /// Text goes on the wire one byte a character, so binary data passes as it is.
+        /// </summary>
+        private static readonly Encoding wire = Encoding.GetEncoding(28591);
+
         public bool AvoidSwitchToP2KInPing { get; set; }
 
         protected ConnectionParams connectionParams;
@@ -244,6 +249,15 @@ namespace KComm.Connections
             return data == null ? "" : string.Join(",", data);
         }
 
+        /// <summary>
+        /// Sends a command and returns the next line the device sends within timeOut
+        /// milliseconds, or "" when none comes; a missing reply is not taken for a lost connection.
+        /// </summary>
+        public string SendCommandWaitLine(string name, string[] parameters, bool isQuery, long timeOut)
+        {
+            return SendWaitResponse(protocol.BuildCommand(name, parameters, isQuery), timeOut);
+        }
+
         private static readonly string[][] DETAILS =
         {
             // group, name, command, parameter before the value, editable
@@ -299,7 +313,7 @@ namespace KComm.Connections
             Utils.Log("TX", text);
             try
             {
-                Write(Encoding.ASCII.GetBytes(text));
+                Write(wire.GetBytes(text));
             }
             catch (Exception)
             {
@@ -386,7 +400,7 @@ namespace KComm.Connections
                 {
                     if (buffer[i] == DataEndByte)
                     {
-                        lines.Add(Encoding.ASCII.GetString(received.ToArray()).Trim('\r', '\n', '\0'));
+                        lines.Add(wire.GetString(received.ToArray()).Trim('\r', '\n', '\0'));
                         received.Clear();
                     }
                     else

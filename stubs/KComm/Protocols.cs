@@ -66,7 +66,10 @@ namespace KComm.Protocols
         public delegate void dataReceivedHandler(string[] data, string type, int kid);
         public event dataReceivedHandler dataReceived;
 
-        private readonly bool knetAddressing;
+        /// <summary>
+        /// When set, each command is addressed to KnetId ("#NN@NAME").
+        /// </summary>
+        public bool UseKnetId;
         private readonly Dictionary<string, string> callerNames = new Dictionary<string, string>();
 
         /// <summary>
@@ -74,10 +77,9 @@ namespace KComm.Protocols
         /// </summary>
         public int KnetId = 1;
 
-        /// <param name="knetAddressing">When set, each command is addressed to KnetId ("#NN@NAME").</param>
-        public Protocol3000(bool knetAddressing)
+        public Protocol3000(bool useKnetId)
         {
-            this.knetAddressing = knetAddressing;
+            UseKnetId = useKnetId;
         }
 
         internal override string Handshake
@@ -90,7 +92,7 @@ namespace KComm.Protocols
             string wire = name.Replace('_', '-');
             lock (callerNames)
                 callerNames[wire] = name;
-            string text = "#" + (knetAddressing ? KnetId.ToString("00") + "@" : "") + wire + (isQuery ? "?" : "");
+            string text = "#" + (UseKnetId ? KnetId.ToString("00") + "@" : "") + wire + (isQuery ? "?" : "");
             if (parameters != null && parameters.Length > 0)
                 text += " " + string.Join(",", parameters);
             return text + "\r";

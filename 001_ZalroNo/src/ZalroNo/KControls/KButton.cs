@@ -201,7 +201,7 @@ namespace ZalroNo.KControls
             else if (mousePressed || seleceted)
                 face = KStyle.K_STYE_BUTTON_PRESSED;
             else if (mouseOver)
-                face = ControlPaint.Light(actualColor);
+                face = ControlPaint.Dark(actualColor, 0.05f);
 
             GraphicsUtils.RoundRectangle(g, buttonBorderColor, 0, 0, this.Width, this.Height, borderRadius);
             GraphicsUtils.RoundRectangle(g, face, 1, 1, this.Width - 2, this.Height - 2, borderRadius);
