@@ -13,12 +13,14 @@ namespace Tests
         /// Builds a packet the way the maker's packer does: info.xml and the files in a zip, a .kpt
         /// with the reader's password, a .kptw without one.
         /// </summary>
-        public static string MakePacket(string dir, string extension, string models, byte[] firmware, bool precise = false)
+        public static string MakePacket(string dir, string extension, string models, byte[] firmware, bool precise = false, Action<AdvancedParamSet> adjust = null, int crcChange = 0)
         {
             var set = new AdvancedParamSet();
             set.Init();
             set.UdpParam.PacketSize = 64;
-            var crc = new KCRC(0).ComputeChecksum(firmware);
+            if (adjust != null)
+                adjust(set);
+            var crc = new KCRC(0).ComputeChecksum(firmware) + crcChange;
             var modelXml = new StringBuilder();
             foreach (var m in models.Split(' '))
                 modelXml.Append("<Model name=\"" + m + "\"/>");
@@ -27,7 +29,7 @@ namespace Tests
                 + "<IsLoadDoneSend name=\"yes\"/><SleepTime name=\"2\"/><Files>"
                 + "<File name=\"main.kfw\" type=\"FIRMWARE\" crc=\"" + crc + "\" size=\"" + firmware.Length + "\">"
                 + "<FileParam EraseStartBlock=\"1\" EraseNumberOfBlocks=\"4\" EraseMemoryDeviceNumber=\"0\" LoadStartAddress=\"\" LoadSize=\"\" LoadMemoryDeviceNumber=\"\"/></File>"
-                + "<File name=\"notes.txt\" type=\"TEXT\" crc=\"0\" size=\"3\"/></Files>"
+                + "<File name=\"notes.txt\" type=\"TEXT\" crc=\"" + new KCRC(0).ComputeChecksum(Encoding.ASCII.GetBytes("abc")) + "\" size=\"3\"/></Files>"
                 + set.GetSerializedXml() + "</Packet>";
             Directory.CreateDirectory(dir);
             var path = Path.Combine(dir, "fw" + extension);
@@ -37,7 +39,7 @@ namespace Tests
                     zip.Password = "123";
                 zip.AddEntry("info.xml", info);
                 zip.AddEntry("main.kfw", firmware);
-                zip.AddEntry("notes.txt", "abc");
+                zip.AddEntry("notes.txt", Encoding.ASCII.GetBytes("abc"));
                 zip.Save(path);
             }
             return path;

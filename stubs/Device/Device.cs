@@ -34,6 +34,17 @@ namespace Device
         /// "ADMIN", "USER", or null when nobody is logged in.
         /// </summary>
         public string Login = null;
+        /// <summary>
+        /// The files received by the file load, by name, and whether each matched its CRC.
+        /// </summary>
+        public Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>();
+        public Dictionary<string, bool> FileOk = new Dictionary<string, bool>();
+        /// <summary>
+        /// Faults to try the program against: the acknowledgment of this packet number is lost
+        /// once; from this packet number on the device answers nothing more.
+        /// </summary>
+        public int LoseAckOf = 0;
+        public int SilentFromPacket = 0;
     }
 
     public class Device
@@ -43,12 +54,15 @@ namespace Device
         const string ERR_COMMAND = "ERR 002";
         const string ERR_RANGE = "ERR 003";
         const string ERR_NOT_AUTHORIZED = "ERR 004";
+        const string ERR_CRC = "ERR 008";
 
         public readonly DeviceState State;
         public int UdpPort { get; private set; }
         public int TcpPort { get; private set; }
 
         private readonly object stateLock = new object();
+        private readonly Dictionary<string, Session> udpSessions = new Dictionary<string, Session>();
+        private Session current;
         private UdpClient udp;
         private TcpListener tcp;
         private SerialPort serial;
@@ -131,12 +145,11 @@ namespace Device
                 {
                     IPEndPoint from = new IPEndPoint(IPAddress.Any, 0);
                     byte[] data = udp.Receive(ref from);
-                    foreach (string line in new LineReader().Add(data, data.Length))
-                    {
-                        byte[] reply = Encoding.ASCII.GetBytes(Handle("UDP", line));
-                        if (reply.Length > 0)
-                            udp.Send(reply, reply.Length, from);
-                    }
+                    Session session;
+                    if (!udpSessions.TryGetValue(from.ToString(), out session))
+                        udpSessions[from.ToString()] = session = new Session();
+                    foreach (byte[] reply in Feed(session, "UDP", data, data.Length))
+                        udp.Send(reply, reply.Length, from);
                 }
             }
             catch (Exception)
@@ -166,16 +179,13 @@ namespace Device
             try
             {
                 NetworkStream stream = client.GetStream();
-                LineReader reader = new LineReader();
+                Session session = new Session();
                 byte[] buffer = new byte[4096];
                 int count;
                 while (running && (count = stream.Read(buffer, 0, buffer.Length)) > 0)
                 {
-                    foreach (string line in reader.Add(buffer, count))
-                    {
-                        byte[] reply = Encoding.ASCII.GetBytes(Handle("TCP", line));
+                    foreach (byte[] reply in Feed(session, "TCP", buffer, count))
                         stream.Write(reply, 0, reply.Length);
-                    }
                 }
             }
             catch (Exception)
@@ -186,7 +196,7 @@ namespace Device
 
         private void SerialLoop()
         {
-            LineReader reader = new LineReader();
+            Session session = new Session();
             byte[] buffer = new byte[4096];
             while (running)
             {
@@ -208,9 +218,8 @@ namespace Device
                     Thread.Sleep(50);
                     continue;
                 }
-                foreach (string line in reader.Add(buffer, count))
+                foreach (byte[] reply in Feed(session, "SERIAL", buffer, count))
                 {
-                    byte[] reply = Encoding.ASCII.GetBytes(Handle("SERIAL", line));
                     serialStream.Write(reply, 0, reply.Length);
                     serialStream.Flush();
                 }
@@ -218,46 +227,140 @@ namespace Device
         }
 
         /// <summary>
-        /// Gathers bytes into commands ending with CR. Bytes that are not text (a Protocol 2000
-        /// instruction) are reported and dropped.
+        /// What one sender is doing: typing a command, or sending a file's packets.
         /// </summary>
-        private class LineReader
+        private class Session
         {
-            private readonly StringBuilder line = new StringBuilder();
+            public readonly StringBuilder Line = new StringBuilder();
+            public readonly List<byte> Frame = new List<byte>();
+            public string LoadName = null;
+            public int LoadSize;
+            public int LoadCrc;
+            public int NextPacket;
+            public List<byte> Data;
+            public bool LoadDone;
+        }
 
-            public List<string> Add(byte[] buffer, int count)
+        /// <summary>
+        /// Takes what a sender sent: commands ending with CR, or, after LOAD, the file's packets;
+        /// returns the replies. Bytes that are not text (a Protocol 2000 instruction) are dropped.
+        /// </summary>
+        private List<byte[]> Feed(Session session, string channel, byte[] buffer, int count)
+        {
+            List<byte[]> replies = new List<byte[]>();
+            bool binary = false;
+            for (int i = 0; i < count; i++)
             {
-                List<string> lines = new List<string>();
-                bool binary = false;
-                for (int i = 0; i < count; i++)
+                byte b = buffer[i];
+                if (session.LoadName != null && !(session.LoadDone && session.Frame.Count == 0 && b == '#'))
                 {
-                    byte b = buffer[i];
-                    if (b >= 0x80)
-                        binary = true;
-                    else if (b == '\r' || b == '\n')
-                    {
-                        if (line.Length > 0)
-                            lines.Add(line.ToString());
-                        line.Clear();
-                    }
-                    else
-                        line.Append((char)b);
+                    session.Frame.Add(b);
+                    string reply = Packet(session);
+                    if (reply != null)
+                        replies.Add(Encoding.ASCII.GetBytes(reply));
+                    continue;
                 }
-                if (binary)
-                    Console.WriteLine("(a Protocol 2000 instruction was received: the device speaks Protocol 3000)");
-                return lines;
+                session.LoadName = null;
+                if (b >= 0x80)
+                    binary = true;
+                else if (b == '\r' || b == '\n')
+                {
+                    if (session.Line.Length > 0)
+                    {
+                        string reply = Handle(channel, session.Line.ToString(), session);
+                        if (reply != "")
+                            replies.Add(Encoding.ASCII.GetBytes(reply));
+                    }
+                    session.Line.Clear();
+                }
+                else
+                    session.Line.Append((char)b);
             }
+            if (binary)
+                Console.WriteLine("(a Protocol 2000 instruction was received: the device speaks Protocol 3000)");
+            return replies;
+        }
+
+        /// <summary>
+        /// A file packet: number and length (two bytes each, high byte first), the data, and the
+        /// data's CRC. Returns the acknowledgment once the packet is whole, else null.
+        /// </summary>
+        private string Packet(Session session)
+        {
+            List<byte> f = session.Frame;
+            if (f.Count < 4 || f.Count < 6 + ((f[2] << 8) | f[3]))
+                return null;
+            int number = (f[0] << 8) | f[1];
+            int length = (f[2] << 8) | f[3];
+            byte[] data = f.Skip(4).Take(length).ToArray();
+            int crc = (f[4 + length] << 8) | f[5 + length];
+            f.Clear();
+
+            string answer;
+            lock (stateLock)
+            {
+                if (State.SilentFromPacket > 0 && number >= State.SilentFromPacket)
+                {
+                    Console.WriteLine("packet " + number + " of " + session.LoadName + ": not answered");
+                    return null;
+                }
+                if (number == session.NextPacket - 1)
+                    answer = "OK";
+                else if (number != session.NextPacket || session.LoadDone)
+                    answer = ERR_RANGE;
+                else if (Crc(data) != crc)
+                    answer = ERR_CRC;
+                else
+                {
+                    session.Data.AddRange(data);
+                    session.NextPacket++;
+                    answer = "OK";
+                    if (session.Data.Count >= session.LoadSize)
+                    {
+                        session.LoadDone = true;
+                        byte[] file = session.Data.ToArray();
+                        State.Files[session.LoadName] = file;
+                        State.FileOk[session.LoadName] = file.Length == session.LoadSize && Crc(file) == session.LoadCrc;
+                        Console.WriteLine("received " + session.LoadName + ": " + file.Length + " bytes, CRC "
+                            + (State.FileOk[session.LoadName] ? "OK" : "does not match"));
+                    }
+                }
+                Console.WriteLine("packet " + number + " of " + session.LoadName + " (" + length + " bytes): " + answer);
+                if (State.LoseAckOf == number && answer == "OK")
+                {
+                    State.LoseAckOf = 0;
+                    Console.WriteLine("  its acknowledgment is lost");
+                    return null;
+                }
+                return "~" + State.MachineNumber.ToString("00") + "@LOAD " + number + " " + answer + "\r\n";
+            }
+        }
+
+        /// <summary>
+        /// CRC-16, polynomial 0x1021, starting from 0, most significant bit first.
+        /// </summary>
+        private static int Crc(byte[] data)
+        {
+            int crc = 0;
+            foreach (byte b in data)
+            {
+                crc ^= b << 8;
+                for (int i = 0; i < 8; i++)
+                    crc = (crc & 0x8000) != 0 ? ((crc << 1) ^ 0x1021) & 0xFFFF : (crc << 1) & 0xFFFF;
+            }
+            return crc;
         }
 
         /// <summary>
         /// Answers one command line; "" when the command is addressed to another machine.
         /// </summary>
-        public string Handle(string channel, string line)
+        private string Handle(string channel, string line, Session session)
         {
             Console.WriteLine(channel + " < " + line);
             string reply;
             lock (stateLock)
             {
+                current = session;
                 reply = Answer(line);
                 if (reply == null)
                     return "";
@@ -328,6 +431,45 @@ namespace Device
                     return "OK";
                 case "RESET":
                     State.Login = null;
+                    return "OK";
+            }
+
+            if (State.Secure && State.Login != "ADMIN")
+                return ERR_NOT_AUTHORIZED;
+            int size, crc;
+            switch (name)
+            {
+                case "FS-FORMAT":
+                    State.Files.Clear();
+                    State.FileOk.Clear();
+                    return "OK";
+                case "ERASE":
+                    return p.Length == 3 ? string.Join(",", p) + " OK" : ERR_SYNTAX;
+                case "LOAD":
+                    if (p.Length < 3 || !int.TryParse(p[1], out size) || size <= 0 || !int.TryParse(p[2], out crc))
+                        return ERR_SYNTAX;
+                    current.LoadName = p[0];
+                    current.LoadSize = size;
+                    current.LoadCrc = crc;
+                    current.NextPacket = 1;
+                    current.Data = new List<byte>();
+                    current.LoadDone = false;
+                    current.Frame.Clear();
+                    return string.Join(",", p) + " READY";
+                case "LOAD-DONE":
+                    if (p.Length != 1 || !State.FileOk.ContainsKey(p[0]))
+                        return ERR_RANGE;
+                    return State.FileOk[p[0]] ? p[0] + " OK" : ERR_CRC;
+                case "UPGRADE":
+                    if (State.Files.Count == 0)
+                        return ERR_RANGE;
+                    if (State.FileOk.Values.Any(ok => !ok))
+                        return ERR_CRC;
+                    if (p.Length > 0 && p[0] != "")
+                        State.Version = p[0];
+                    Console.WriteLine("upgraded to version " + State.Version + " from " + string.Join(", ", State.Files.Keys));
+                    State.Files.Clear();
+                    State.FileOk.Clear();
                     return "OK";
             }
 
