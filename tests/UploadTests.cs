@@ -73,7 +73,6 @@ namespace Tests
             form.setConnection(connection);
             form.Show();
             control = Ui.All(form).OfType<kUpdateControl>().Single();
-            control.unitConnected = true;
             return form;
         }
 

@@ -157,9 +157,13 @@ namespace KUploadBase
             }
         }
 
+        /// <summary>
+        /// The connection the upload goes over; a connected one makes the unit connected.
+        /// </summary>
         public void SetConnection(Connection connection)
         {
             this.connection = connection;
+            unitConnected = connection != null && connection.isConnected();
         }
 
         public void setEnable(bool enable)
