@@ -69,6 +69,8 @@ namespace Tests
                 using (var device = new TestDevice(link))
                 {
                     var dlg = Dialog("127.0.0.1", 1);
+                    dlg.cmbUSBPorts.Items.Clear();
+                    Ui.Click(Ui.Button(dlg, "Refresh Ports"));
                     Assert.Contains(link, dlg.cmbUSBPorts.Items.Cast<string>());
                     Ui.Click(dlg.rbnUSB);
                     dlg.cmbUSBPorts.Text = link;
@@ -105,6 +107,15 @@ namespace Tests
                     Assert.Equal("50000", dlg.tb_udpPort.EditText);
                     Ui.Click(Ui.Button(dlg, "Default"));
                     Assert.Equal("192.168.1.39", dlg.tb_udpAddress.EditText);
+
+                    // A baud rate outside the accepted ones reverts.
+                    dlg.setBaudRatesList(new[] { "9600", "57600" });
+                    var baud = KUploadTests.Find<ComboBox>(dlg, "cmbxSerialBaudRate");
+                    baud.SelectedIndex = 0;
+                    typeof(Control).GetMethod("OnEnter", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(baud, new object[] { EventArgs.Empty });
+                    baud.SelectedIndex = 1;
+                    typeof(Control).GetMethod("OnLeave", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(baud, new object[] { EventArgs.Empty });
+                    Assert.Equal("9600", baud.Text);
 
                     // Nothing answers.
                     var silent = new System.Net.Sockets.UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
