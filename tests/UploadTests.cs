@@ -81,8 +81,9 @@ namespace Tests
         {
             Ui.Run(() =>
             {
+                bool waited = false;
                 using (var device = new TestDevice(secure: true))
-                using (var dialogs = new Dialogs())
+                using (var dialogs = new Dialogs(f => waited |= f is WaitDialog))
                 {
                     kUpdateControl control;
                     var form = Firmware_Update(device, out control);
@@ -94,6 +95,16 @@ namespace Tests
                     Assert.Null(device.Device.State.Login);
                     Assert.Equal(DialogResult.OK, form.DialogResult);
                     Assert.True(form.UpdateProcessStarted);
+
+                    // A packet that restarts the unit itself: no prompt; the unit is given its time.
+                    device.Device.State.Login = "ADMIN";
+                    control.timeToWaitOnFinalize = 100;
+                    Assert.True(control.OpenPacket(Packet(adjust: set => set.UploadFWAndRestart = true)));
+                    Ui.Click(KUploadTests.Find<KButton>(control, "btn_upload"));
+                    Ui.WaitFor(() => waited && device.Device.State.Login == null);
+                    Assert.True(waited);
+                    Assert.Null(device.Device.State.Login);
+                    Assert.Single(dialogs.Texts);
                 }
             });
         }
