@@ -112,9 +112,9 @@ namespace Tests
                     dlg.setBaudRatesList(new[] { "9600", "57600" });
                     var baud = KUploadTests.Find<ComboBox>(dlg, "cmbxSerialBaudRate");
                     baud.SelectedIndex = 0;
-                    typeof(Control).GetMethod("OnEnter", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(baud, new object[] { EventArgs.Empty });
+                    Ui.Raise(baud, "OnEnter", EventArgs.Empty);
                     baud.SelectedIndex = 1;
-                    typeof(Control).GetMethod("OnLeave", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(baud, new object[] { EventArgs.Empty });
+                    Ui.Raise(baud, "OnLeave", EventArgs.Empty);
                     Assert.Equal("9600", baud.Text);
 
                     // Nothing answers.

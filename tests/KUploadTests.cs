@@ -252,8 +252,7 @@ namespace Tests
                     Assert.Contains("RX ~01@MODEL-NAME VS-42UHD", File.ReadAllText(log));
 
                     var clear = Find<LinkLabel>(main, "lblClearLog");
-                    typeof(LinkLabel).GetMethod("OnLinkClicked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                        .Invoke(clear, new object[] { new LinkLabelLinkClickedEventArgs(clear.Links[0]) });
+                    Ui.Raise(clear, "OnLinkClicked", new LinkLabelLinkClickedEventArgs(clear.Links[0]));
                     Assert.False(File.Exists(log));
 
                     Ui.Click(Find<KButton>(main, "btn_cancel"));

@@ -71,9 +71,12 @@ namespace Tests
             }
         }
 
-        static void Raise(Control control, string method, EventArgs e)
+        /// <summary>
+        /// Raises an event of a control as the control itself does, through its protected On... method.
+        /// </summary>
+        public static void Raise(Control control, string method, EventArgs e)
         {
-            typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { e });
+            control.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { e });
             Application.DoEvents();
         }
 

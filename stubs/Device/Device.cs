@@ -252,15 +252,19 @@ namespace Device
             for (int i = 0; i < count; i++)
             {
                 byte b = buffer[i];
-                if (session.LoadName != null && !(session.LoadDone && session.Frame.Count == 0 && b == '#'))
+                if (session.LoadName != null)
                 {
-                    session.Frame.Add(b);
-                    string reply = Packet(session);
-                    if (reply != null)
-                        replies.Add(Encoding.ASCII.GetBytes(reply));
-                    continue;
+                    if (!(session.LoadDone && session.Frame.Count == 0 && b == '#'))
+                    {
+                        session.Frame.Add(b);
+                        string reply = Packet(session);
+                        if (reply != null)
+                            replies.Add(Encoding.ASCII.GetBytes(reply));
+                        continue;
+                    }
+                    // A command after the file's last packet ends the file load.
+                    session.LoadName = null;
                 }
-                session.LoadName = null;
                 if (b >= 0x80)
                     binary = true;
                 else if (b == '\r' || b == '\n')

@@ -21,10 +21,7 @@ namespace ZalroNo
 
         public static new DialogResult ShowDialog(IWin32Window owner, string text, bool showIcon)
         {
-            using (ErrorDialog dialog = new ErrorDialog(text, showIcon))
-            {
-                return owner == null ? dialog.ShowDialog() : dialog.ShowDialog(owner);
-            }
+            return ShowAndDispose(new ErrorDialog(text, showIcon), owner);
         }
     }
 }

@@ -145,7 +145,15 @@ namespace ZalroNo
 
         public static DialogResult ShowDialog(IWin32Window owner, string title, string text, MessageDialogType type, bool showIcon)
         {
-            using (MessageDialog dialog = new MessageDialog(title, text, type, showIcon))
+            return ShowAndDispose(new MessageDialog(title, text, type, showIcon), owner);
+        }
+
+        /// <summary>
+        /// Shows a dialog over owner, or over the active window when there is none, then frees it.
+        /// </summary>
+        protected static DialogResult ShowAndDispose(MessageDialog dialog, IWin32Window owner)
+        {
+            using (dialog)
             {
                 return owner == null ? dialog.ShowDialog() : dialog.ShowDialog(owner);
             }

@@ -178,7 +178,8 @@ namespace ZalroNo.KControls
         {
             bool mark = markOnEdit && textWasChanged;
             textBox.ForeColor = mark ? Color.Blue : Color.Black;
-            textBox.Font = new Font("Arial", 9F, mark ? FontStyle.Bold : FontStyle.Regular);
+            if (textBox.Font.Bold != mark)
+                textBox.Font = new Font(textBox.Font, mark ? FontStyle.Bold : FontStyle.Regular);
         }
 
         protected virtual bool IsKeyAllowed(char key)
