@@ -47,6 +47,23 @@ namespace Tests
         }
 
         [Fact]
+        public void ComboBoxPaintsItsOwnFace()
+        {
+            Ui.Run(() =>
+            {
+                using (var combo = new KComboBox() { Size = new Size(120, 24) })
+                using (var bitmap = new Bitmap(120, 24))
+                {
+                    combo.Items.AddRange(new object[] { "Alpha", "Beta", "Gamma" });
+                    combo.SelectedIndex = 1;
+                    combo.DrawToBitmap(bitmap, new Rectangle(0, 0, 120, 24));
+                    Assert.Equal(KStyle.K_STYE_BUTTON_NORMAL.ToArgb(), bitmap.GetPixel(120 - 5, 12).ToArgb());
+                    Assert.Equal(Color.White.ToArgb(), bitmap.GetPixel(60, 3).ToArgb());
+                }
+            });
+        }
+
+        [Fact]
         public void BacklightColorFromStepsAndLevel()
         {
             Assert.Equal(Color.FromArgb(0xAB, 0x00, 0xFF).ToArgb(), new BacklightColor(2, 0, 9, 1).RgbColor.ToArgb());
