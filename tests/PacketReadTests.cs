@@ -83,7 +83,7 @@ namespace Tests
         }
 
         [Fact]
-        public void OpenPacketNeedsNoPasswordAndAWrongOneLeavesNoFiles()
+        public void OpenPacketNeedsNoPasswordAndAWrongOneIsRefused()
         {
             var dir = TempDir();
             var reader = new kPacketReader(MakePacket(dir, ".kptw", "X-100A", new byte[] { 1, 2, 3 }), dir);
@@ -97,8 +97,7 @@ namespace Tests
                 zip.AddEntry("info.xml", "<Packet/>");
                 zip.Save(wrong);
             }
-            var bad = new kPacketReader(wrong, dir);
-            Assert.Null(bad.files);
+            Assert.ThrowsAny<Exception>(() => new kPacketReader(wrong, dir));
         }
 
         [Fact]
@@ -157,9 +156,9 @@ namespace Tests
             Assert.Equal(54, back.UsbParam.PacketSize);
             Assert.Equal(20, back.SerialParam.AcknowledgmentTimeOutInSec);
 
-            // The block must not open the file, and a file without it gives null.
+            // The block may open the file; a file without it gives null.
             File.WriteAllText(file, set.GetSerializedXml().Trim());
-            Assert.Null(AdvancedParamSet.DesrializeXml(file));
+            Assert.True(AdvancedParamSet.DesrializeXml(file).SerialParam.AvoidUploading);
             File.WriteAllText(file, "<Packet/>");
             Assert.Null(AdvancedParamSet.DesrializeXml(file));
         }

@@ -42,6 +42,11 @@ namespace Tests
                     Assert.False(upload.OpenPacket(Packet("VP-440 VP-441")));
                     Assert.Contains("This packet is for VP-440 VP-441.\r\nIt can't be uploaded to the connected VS-42UHD.", dialogs.Texts);
 
+                    // A file that is not a packet is refused.
+                    var notPacket = Path.GetTempFileName();
+                    Assert.False(upload.OpenPacket(notPacket));
+                    Assert.Contains("The packet " + Path.GetFileName(notPacket) + " can't be read.", dialogs.Texts);
+
                     Assert.True(upload.OpenPacket(Packet()));
                     Assert.True(KUploadTests.Find<KButton>(upload, "btn_upload").ButtonEnabled);
                     Ui.Click(KUploadTests.Find<KButton>(upload, "btn_upload"));

@@ -136,11 +136,10 @@ namespace kPacketRead
                     if (!string.IsNullOrWhiteSpace(xmlString))
                     {
                         // Cuts the AdvancedParamSet element out of a larger file such as info.xml.
-                        // Both indices must be above zero, so an element at the very start of the
-                        // file is rejected and null is returned.
+                        // The element may also stand at the very start of the file.
                         var startIdx = xmlString.IndexOf("<AdvancedParamSet");
                         var endIdx = xmlString.LastIndexOf("</AdvancedParamSet>");
-                        if (startIdx > 0 && endIdx > 0)
+                        if (startIdx >= 0 && endIdx > 0)
                         {                            
                             // The length includes the closing tag. For example, start 40 and end
                             // 300 give 260 + 19 characters.

@@ -183,10 +183,11 @@ namespace kPacketRead
             PacketFileParamList = new List<PacketFileParam>();
 
 		    // info.xml must sit at the root of the extracted package. A missing file throws from
-		    // Read, and initPacketReader only prints that error.
+		    // Read, and initPacketReader prints that error and passes it on.
 		    var workFile = this.workDirectory + "kpt_temp\\info.xml";
             
-            XmlTextReader textReader = new XmlTextReader(workFile);
+            // Disposed when the method leaves, also when a malformed manifest makes Read throw.
+            using XmlTextReader textReader = new XmlTextReader(workFile);
             // External resources referenced by the manifest are not resolved.
             textReader.XmlResolver = null;
 
@@ -196,8 +197,10 @@ namespace kPacketRead
 			{
                 string name;
                 
-                // Only File checks IsStartElement. The other cases also run for end tags with the
-                // same name.
+                // End tags are skipped, so an element written with a closing tag keeps the value
+                // read from its start tag.
+                if (textReader.NodeType == XmlNodeType.EndElement)
+                    continue;
                 name = textReader.Name;                
 
 				switch ( name )
@@ -392,9 +395,9 @@ namespace kPacketRead
 				}
 				catch(Exception e)
 				{
-					// Errors from extraction or parsing are only printed, so the arrays may remain
-					// null.
+					// Errors from extraction or parsing are printed and passed on to the caller.
 					Console.WriteLine("Error :"+e.Message);
+					throw;
 				}
 			} 		
 		}

@@ -214,8 +214,12 @@ namespace KUploadBase
             lv_files.Items.Clear();
             UpdateButtons();
 
-            kPacketReader reader = new kPacketReader(fileName, Path.GetTempPath());
-            if (reader.files == null)
+            kPacketReader reader;
+            try
+            {
+                reader = new kPacketReader(fileName, Path.GetTempPath());
+            }
+            catch (Exception)
             {
                 ShowError("The packet " + Path.GetFileName(fileName) + " can't be read.");
                 return false;
