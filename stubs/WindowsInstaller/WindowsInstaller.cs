@@ -1,7 +1,7 @@
 // Stand-in for the Windows Installer COM interop types that ZalroNo.Publish.MsiUpdater uses to read an .msi's
 // properties. Windows Installer is not on these machines and no COM class is registered for
-// "WindowsInstaller.Installer", so only the interfaces are here; MsiUpdater then reads the version from the
-// .txt file beside the installer.
+// "WindowsInstaller.Installer", so only the interfaces are here and an .msi's version cannot be read; an
+// installer of another kind has its version in the .txt file beside it.
 namespace WindowsInstaller
 {
     public interface Record
@@ -14,6 +14,8 @@ namespace WindowsInstaller
         void Execute(Record parameters);
 
         Record Fetch();
+
+        void Close();
     }
 
     public interface Database

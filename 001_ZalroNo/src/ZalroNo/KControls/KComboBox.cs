@@ -59,12 +59,13 @@ namespace ZalroNo.KControls
             // White text field stops 15 pixels short, leaving the right strip in the button colour
             // for the arrow.
             GraphicsUtils.RoundRectangle(graphics, Color.White, 2f, 2f, (float)(width - 15), (float)(height - 2), 5f);
-            graphics.FillRectangle(new SolidBrush(KStyle.K_STYE_BUTTON_NORMAL), width - 20, 2, 10, height - 2);
+            using (Brush fill = new SolidBrush(KStyle.K_STYE_BUTTON_NORMAL))
+                graphics.FillRectangle(fill, width - 20, 2, 10, height - 2);
             Rectangle layoutRectangle = new Rectangle(5, 5, width - 20, height - 7);
-            Font font = new Font("Arial", 9f, FontStyle.Bold, GraphicsUnit.Point);
-            Brush brush = new SolidBrush(Color.Black);
+            using Font font = new Font("Arial", 9f, FontStyle.Bold, GraphicsUnit.Point);
+            using Brush brush = new SolidBrush(Color.Black);
             e.Graphics.DrawString(strcmbo, font, brush, layoutRectangle);
-            Bitmap image = Resources.cb_arrow;
+            using Bitmap image = Resources.cb_arrow;
             // Arrow sits 7 pixels from the right edge and is centred vertically.
             graphics.DrawImage(image, (base.Width - image.Width) - 7, (base.Height / 2) - (image.Height / 2), image.Width, image.Height);
         }

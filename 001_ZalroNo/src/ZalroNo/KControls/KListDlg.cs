@@ -110,9 +110,9 @@ namespace ZalroNo.KControls
             noRow.CellBorderStyle = TableLayoutPanelCellBorderStyle.None;
             noRow.BackColor = Color.White;
 
-            // Integer division caps how many rows are added; for example 7 items in 2 columns
-            // gives 3. A column count of zero throws DivideByZeroException.
-            int noToggles = items.Count / numColumns;
+            // Rounded up so a last, partly filled row is added too; for example 7 items in 2
+            // columns gives 4. A column count of zero throws DivideByZeroException.
+            int noToggles = (items.Count + numColumns - 1) / numColumns;
 
             int r = 0;
             int c = 0;
@@ -170,11 +170,13 @@ namespace ZalroNo.KControls
         {
             KToggle tgl = (KToggle)sender;
 
-            // Clearing every toggle before setting the clicked one keeps at most one selected.
-            foreach(KToggle tgl1 in lstItems)
-               tgl1.Selected = false;
+            // In single select, clearing every toggle before setting the clicked one keeps at most
+            // one selected; otherwise a click toggles the item.
+            if (singleSelect)
+                foreach(KToggle tgl1 in lstItems)
+                   tgl1.Selected = false;
 
-            tgl.Selected = true;
+            tgl.Selected = singleSelect || !tgl.Selected;
         }
 
         private void cancelButton_Click(object sender, EventArgs e)

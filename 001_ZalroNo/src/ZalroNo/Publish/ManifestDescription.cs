@@ -30,7 +30,7 @@ namespace ZalroNo.Publish
         {
             try
             {
-                var reader = XmlReader.Create(strManifest);
+                using var reader = XmlReader.Create(strManifest);
                 RetrieveDescriptions(reader);
             }
             catch (Exception ex)

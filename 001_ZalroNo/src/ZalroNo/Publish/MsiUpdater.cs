@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using WindowsInstaller;
 using Microsoft.Win32;
@@ -305,7 +306,8 @@ namespace ZalroNo.Publish
             {
                 if (Path.GetExtension(updateFile) == ".msi")
                 {
-                    return GetMsiProperty(updateFile, "ProductVersion") + ".0";
+                    var version = GetMsiProperty(updateFile, "ProductVersion");
+                    return string.IsNullOrEmpty(version) ? version : version + ".0";
                 }
 
                 if (File.Exists(Path.Combine(Path.GetDirectoryName(updateFile), Path.GetFileNameWithoutExtension(updateFile) + ".txt")))
@@ -338,6 +340,8 @@ namespace ZalroNo.Publish
                 Record record = view.Fetch();
                 if (record != null)
                     version = record[1];
+                view.Close();
+                Marshal.FinalReleaseComObject(database);
             }
             catch (Exception)
             {
@@ -355,8 +359,7 @@ namespace ZalroNo.Publish
                 var text = streamReader.ReadLine();
                 streamReader.Close();
                 streamReader.Dispose();
-                DateTime.TryParse(text, out DateTime retVal);
-                return retVal;
+                return DateTime.TryParse(text, out DateTime retVal) ? retVal : (DateTime?)null;
             }
             return null;
         }
@@ -393,7 +396,7 @@ namespace ZalroNo.Publish
                 {
                     fourth = int.Parse(digits[3]);
                 }
-                retval = long.Parse((first * 1000).ToString() + (second * 100).ToString() + (third * 10).ToString() + fourth.ToString());
+                retval = (((long)first * 65536 + second) * 65536 + third) * 65536 + fourth;
             }
             catch { }
 

@@ -23,12 +23,12 @@ namespace ZalroNo.Publish
                         if (System.IO.File.Exists(iconFile))
                         {
                             //Iterate the Registry Keys to find the Current App
-                            var keys = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall");
+                            using var keys = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall");
                             var names = keys.GetSubKeyNames();
 
                             foreach (string name in names)
                             {
-                                RegistryKey runKey = keys.OpenSubKey(name, true);
+                                using RegistryKey runKey = keys.OpenSubKey(name, true);
                                 var displayName = runKey.GetValue("DisplayName");
                                 if (displayName != null && displayName.ToString() == manifestDescription.Product)
                                 {
