@@ -81,7 +81,9 @@ namespace Tests
                     dlg.connect.Disconnect();
                     dlg.Close();
 
+                    // A list of baud rates without the saved one leaves no rate chosen.
                     dlg = Dialog("127.0.0.1", 1);
+                    dlg.setBaudRatesList(new[] { "57600" });
                     Ui.Click(dlg.rbnSerial);
                     dlg.cmbxSerialPort.Text = link;
                     Ui.Click(Ui.Button(dlg, "Connect"));
@@ -150,6 +152,31 @@ namespace Tests
                     Ui.WaitFor(() => dlg.DialogResult == DialogResult.OK);
                     Assert.Equal(DialogResult.OK, dlg.DialogResult);
                     Assert.False(Ui.All(dlg).First(c => c.Name == "pnlWait").Visible);
+                    dlg.connect.Disconnect();
+                    dlg.Close();
+
+                    // Enter while the asynchronous ping waits does not connect again, and the time
+                    // out is then said.
+                    silent = new System.Net.Sockets.UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+                    dlg = Dialog("127.0.0.1", ((IPEndPoint)silent.Client.LocalEndPoint).Port);
+                    dlg.IsPingResultAsync = true;
+                    Ui.Click(Ui.Button(dlg, "Connect"));
+                    var pinged = dlg.connect;
+                    Ui.WaitFor(() => !Ui.Button(dlg, "Connect").Enabled);
+                    typeof(ConnectionDlg).GetMethod("ProcessCmdKey", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                        .Invoke(dlg, new object[] { new Message(), Keys.Enter });
+                    Assert.Same(pinged, dlg.connect);
+                    Ui.WaitFor(() => dialogs.Texts.Count(t => t == "Connection time out") == 2);
+                    silent.Close();
+                    Assert.Equal(2, dialogs.Texts.Count(t => t == "Connection time out"));
+                    dlg.Close();
+
+                    // Protocol PK over TCP connects without waiting for an answer.
+                    dlg = Dialog("127.0.0.1", device.Device.TcpPort, tcp: true);
+                    dlg.ProtocolName = ProtocolName.PK;
+                    Ui.Click(Ui.Button(dlg, "Connect"));
+                    Assert.Equal(DialogResult.OK, dlg.DialogResult);
+                    Assert.IsType<ProtocolRFC>(dlg.connect.protocol);
                     dlg.connect.Disconnect();
                     dlg.Close();
                 }
@@ -257,6 +284,10 @@ namespace Tests
                     Ui.Type(edits["Mask"], "255.255.300.0");
                     Ui.Click(edits["Mask"].Parent.GetNextControl(edits["Mask"], true));
                     Assert.Contains("Illegal Mask Address.", dialogs.Texts);
+
+                    Ui.Type(edits["UDP Port"], "50000.5");
+                    Ui.Click(edits["UDP Port"].Parent.GetNextControl(edits["UDP Port"], true));
+                    Assert.Contains("Illegal UDP Port", dialogs.Texts);
 
                     Ui.Type(edits["IP Address"], "10.0.0.9");
                     Ui.Click(edits["IP Address"].Parent.GetNextControl(edits["IP Address"], true));

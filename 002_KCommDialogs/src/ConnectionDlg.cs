@@ -307,9 +307,9 @@ namespace KCommDialogs
                 else
                 {
                     sp.Port = cmbxSerialPort.Text;
-                    // Throws FormatException on an empty or non-numeric baud text; this call is
-                    // outside the try block below, so the exception leaves DoConnect.
-                    sp.baud = int.Parse(cmbxSerialBaudRate.Text);
+                    // An empty or non-numeric baud text keeps the parameters' default rate.
+                    if (int.TryParse(cmbxSerialBaudRate.Text, out int baud))
+                        sp.baud = baud;
                     sp.connection_type = CONNECTION_TYPE.COM;
                 }
 
@@ -369,8 +369,7 @@ namespace KCommDialogs
                     tcp.connection_type = CONNECTION_TYPE.ETH_TCP;
                     parms = tcp;
                     ConnectionTCP tcp3 = new ConnectionTCP();
-                    // As with UDP, PK gets no ConnectionError handler here; the cast in the PK
-                    // case below fails for TCP anyway.
+                    // As with UDP, PK gets no ConnectionError handler here.
                     if (protocol != ProtocolName.PK) tcp3.ConnectionError += new Connection.ConnectionErrorHandler(connect_ConnectionError);
                     connect = tcp3;
                 }
@@ -409,7 +408,9 @@ namespace KCommDialogs
                 case ProtocolName.PK:
                     ProtocolRFC p6 = new ProtocolRFC();
                     connect.protocol = p6;
-                    ((ConnectionUDP)connect).LocalPort = 11000;
+                    // The fixed local port is bound only by a UDP connection.
+                    if (connect is ConnectionUDP)
+                        ((ConnectionUDP)connect).LocalPort = 11000;
                     break;
                 case ProtocolName.PLUMEN:
                     PLumensNative p7 = new PLumensNative(ProtocolName.PLUMEN);
@@ -451,6 +452,7 @@ namespace KCommDialogs
                 {
                     Connection con_temp;
                     ConnectionParams parms_temp = parms;
+                    int chosenBaud = rbnSerial.Checked ? ((ConnectionParamSerial)parms).baud : 0;
 
                     if (rbnSerial.Checked)
                     {
@@ -483,7 +485,7 @@ namespace KCommDialogs
                     con_temp.Disconnect();
 
                     if (rbnSerial.Checked)
-                        ((ConnectionParamSerial)parms_temp).baud = 115200; //restores original baud rate
+                        ((ConnectionParamSerial)parms_temp).baud = chosenBaud; //restores original baud rate
                 }
 
                 if (protocol == ProtocolName.PK)
@@ -521,8 +523,8 @@ namespace KCommDialogs
                 MessageDialog.ShowDialog(ex.Message, false);
             }
 
-            //Checks model name
-            if (_expectModelName != string.Empty)
+            //Checks model name, only on a connection that is still open
+            if (_expectModelName != string.Empty && connect.isConnected())
             {
                 string _modelName = connect.SendCommandWaitResponse("MODEL_NAME", true);
                 if (_modelName != string.Empty && !_modelName.Contains(_expectModelName))
@@ -613,12 +615,13 @@ namespace KCommDialogs
 
             _bckWork.RunWorkerCompleted += (object o, RunWorkerCompletedEventArgs e) =>
             {
+                // Restored also after a cancelled ping, whose Disposed handler muted the errors.
+                this.ShowErrors = savedShowErrors;
+
                 //Do not continue if connection was cancel
                 if (pnlWait.Visible)
                 {
                     StopWaiting();
-
-                    this.ShowErrors = savedShowErrors;
                     if (res)
                     {
                         if (UpdateSecurityActivated())
@@ -865,9 +868,10 @@ namespace KCommDialogs
             }
             else if (keyData == Keys.Enter)
             {
-                // Enter anywhere in the dialog connects, even while an async ping is in progress,
-                // because the disabled Connect button does not block this key path.
-                DoConnect();
+                // Enter anywhere in the dialog connects, as the Connect button does, so not while
+                // an async ping has the button disabled.
+                if (btn_connect.Enabled)
+                    DoConnect();
                 return true;
             }
             return base.ProcessCmdKey(ref msg, keyData);

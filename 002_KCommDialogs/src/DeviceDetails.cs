@@ -95,9 +95,6 @@ namespace KCommDialogs
         /// </summary>
         private void PresentDeatils()
         {
-            // Declared outside the group loop, so once a DHCP row reads on, the text fields in
-            // that group and in every later group are disabled.
-            bool isDhcpOn = false;
             // prepare table
 
             tableDetails.Visible = false;
@@ -130,6 +127,9 @@ namespace KCommDialogs
 
             for (int j = 0; j < generalDetails.Count; j++)
             {
+                // Set per group, so a DHCP row that reads on disables the text fields of its own
+                // group only.
+                bool isDhcpOn = false;
                 // This local hides the field of the same name inside the loop. After the loop,
                 // tableDetails refers to the form's field again.
                 TableLayoutPanel tableDetails = new TableLayoutPanel();
@@ -431,9 +431,9 @@ namespace KCommDialogs
                     sendToDevice(detail, editValue.EditText);
                     break;
                 case "UDP Port":
-                    decimal tmp;
-                    // The port must parse as a number from 0 to 65535.
-                    if (decimal.TryParse(editValue.EditText, out tmp) && tmp >= 0 && tmp <= UInt16.MaxValue)
+                    int tmp;
+                    // The port must parse as a whole number from 0 to 65535.
+                    if (int.TryParse(editValue.EditText, out tmp) && tmp >= 0 && tmp <= UInt16.MaxValue)
                         sendToDevice(detail, editValue.EditText);
                     else
                     {
@@ -452,9 +452,9 @@ namespace KCommDialogs
                     }
                     break;
                 default:
-                    // A detail whose name has no case here throws, so any new editable name needs
-                    // its own case.
-                    throw new Exception();
+                    // A detail with no check of its own is sent as it is, like the unit name.
+                    sendToDevice(detail, editValue.EditText);
+                    break;
             }
         }
 
