@@ -125,7 +125,7 @@ namespace kUpload
                 if (status == kUpdateControl.EVENT_STATUS.UPLOAD_OK_NO_RESET)
                 {
                     // Display a message for Calibration process
-                    WaitDialog waitDialog = new WaitDialog(this.kUpdateControl1.timeToWaitOnFinalize);
+                    using WaitDialog waitDialog = new WaitDialog(this.kUpdateControl1.timeToWaitOnFinalize);
                     // Restores and raises this window so the modal dialog that follows appears
                     // over it.
                     this.WindowState = FormWindowState.Normal;
@@ -137,7 +137,7 @@ namespace kUpload
                 }
                 else if (status == kUpdateControl.EVENT_STATUS.UPLOAD_OK)
                 {
-                    RestartUnit restartUnitMessage = new RestartUnit();
+                    using RestartUnit restartUnitMessage = new RestartUnit();
                     this.WindowState = FormWindowState.Normal;
                     this.BringToFront();
                     this.Focus();
@@ -155,7 +155,7 @@ namespace kUpload
                 }
                 else if (status == kUpdateControl.EVENT_STATUS.UPLOAD_ERROR)
                 {
-                    ErrorDialog uploadErrorMessage =
+                    using ErrorDialog uploadErrorMessage =
                         new ErrorDialog("Can\'t complete this operation\r\nCOD:" + this.kUpdateControl1.errorMessage, true);
                     this.WindowState = FormWindowState.Normal;
                     this.BringToFront();
@@ -166,7 +166,7 @@ namespace kUpload
                 }
                 else if (status == kUpdateControl.EVENT_STATUS.CONNECTION_LOST)
                 {
-                    ErrorDialog uploadError = new ErrorDialog("Connection was lost\r\nPlease reconnect the unit.", true);
+                    using ErrorDialog uploadError = new ErrorDialog("Connection was lost\r\nPlease reconnect the unit.", true);
                     this.WindowState = FormWindowState.Normal;
                     this.BringToFront();
                     this.Focus();
