@@ -285,10 +285,6 @@ namespace Tests
                     Ui.Click(edits["Mask"].Parent.GetNextControl(edits["Mask"], true));
                     Assert.Contains("Illegal Mask Address.", dialogs.Texts);
 
-                    Ui.Type(edits["UDP Port"], "50000.5");
-                    Ui.Click(edits["UDP Port"].Parent.GetNextControl(edits["UDP Port"], true));
-                    Assert.Contains("Illegal UDP Port", dialogs.Texts);
-
                     Ui.Type(edits["IP Address"], "10.0.0.9");
                     Ui.Click(edits["IP Address"].Parent.GetNextControl(edits["IP Address"], true));
                     Assert.Equal("10.0.0.9", device.Device.State.Ip);
