@@ -296,8 +296,8 @@ namespace KCommDialogs
                 {
                     if (cmbUSBPorts.Text == _NOUSB)
                     {
-                        ErrorDialog word = new ErrorDialog("No USB devices were found.", true);
-                        word.ShowDialog();
+                        ErrorDialog err = new ErrorDialog("No USB devices were found.", true);
+                        err.ShowDialog();
                         return;
                     }
 
@@ -327,8 +327,7 @@ namespace KCommDialogs
                 if (IsUDP == true)
                 {
                     ConnectionParamsUDP udp = new ConnectionParamsUDP();
-                    string key = tb_udpAddress.getIpValue();
-                    udp.ipAddress = IPAddress.Parse(key);
+                    udp.ipAddress = IPAddress.Parse(tb_udpAddress.getIpValue());
 
                     try
                     {
@@ -354,8 +353,7 @@ namespace KCommDialogs
                 else
                 {
                     ConnectionParamsTCP tcp = new ConnectionParamsTCP();
-                    string key = tb_udpAddress.getIpValue();
-                    tcp.ipAddress = IPAddress.Parse(key);
+                    tcp.ipAddress = IPAddress.Parse(tb_udpAddress.getIpValue());
 
                     try
                     {
@@ -368,10 +366,10 @@ namespace KCommDialogs
 
                     tcp.connection_type = CONNECTION_TYPE.ETH_TCP;
                     parms = tcp;
-                    ConnectionTCP tcp3 = new ConnectionTCP();
+                    ConnectionTCP con_tcp = new ConnectionTCP();
                     // As with UDP, PK gets no ConnectionError handler here.
-                    if (protocol != ProtocolName.PK) tcp3.ConnectionError += new Connection.ConnectionErrorHandler(connect_ConnectionError);
-                    connect = tcp3;
+                    if (protocol != ProtocolName.PK) con_tcp.ConnectionError += new Connection.ConnectionErrorHandler(connect_ConnectionError);
+                    connect = con_tcp;
                 }
             }
 
@@ -380,24 +378,19 @@ namespace KCommDialogs
             switch (protocol)
             {
                 case ProtocolName.p3001:
-                    Protocol3001 p1 = new Protocol3001();
-                    connect.protocol = p1;
+                    connect.protocol = new Protocol3001();
                     break;
                 case ProtocolName.p3000:
-                    Protocol3000 p2 = new Protocol3000(false);
-                    connect.protocol = p2;
+                    connect.protocol = new Protocol3000(false);
                     break;
                 case ProtocolName.VSII:
-                    ProtocolLuments p3 = new ProtocolLuments(ProtocolName.VSII);
-                    connect.protocol = p3;
+                    connect.protocol = new ProtocolLuments(ProtocolName.VSII);
                     break;
                 case ProtocolName.MV5:
-                    ProtocolMV5 p9 = new ProtocolMV5(ProtocolName.MV5);
-                    connect.protocol = p9;
+                    connect.protocol = new ProtocolMV5(ProtocolName.MV5);
                     break;
                 case ProtocolName.MV5K:
-                    ProtocolLuments p5 = new ProtocolLuments(ProtocolName.MV5K);
-                    connect.protocol = p5;
+                    connect.protocol = new ProtocolLuments(ProtocolName.MV5K);
                     break;
 
                 case ProtocolName.p2000:
@@ -406,8 +399,7 @@ namespace KCommDialogs
                     connect.protocol = p4;
                     break;
                 case ProtocolName.PK:
-                    ProtocolRFC p6 = new ProtocolRFC();
-                    connect.protocol = p6;
+                    connect.protocol = new ProtocolRFC();
                     // The fixed local port is bound only by a UDP connection.
                     if (connect is ConnectionUDP)
                         ((ConnectionUDP)connect).LocalPort = 11000;
@@ -419,7 +411,7 @@ namespace KCommDialogs
 
                     if (rbnSerial.Checked)
                     {
-                        ((ConnectionSerial)connect).DataEndByte = (byte)62; //'>'
+                        ((ConnectionSerial)connect).DataEndByte = 62; //'>'
                         if (serialShowBaudRateSelection == false)
                             ((ConnectionParamSerial)parms).baud = 115200; //default baud rate
                     }
@@ -433,7 +425,7 @@ namespace KCommDialogs
 
                     if (rbnSerial.Checked)
                     {
-                        ((ConnectionSerial)connect).DataEndByte = (byte)62; //'>'
+                        ((ConnectionSerial)connect).DataEndByte = 62; //'>'
                         ((ConnectionParamSerial)parms).baud = 9600; //default baud rate
                     }
 

@@ -130,19 +130,17 @@ namespace KCommDialogs
                 // Set per group, so a DHCP row that reads on disables the text fields of its own
                 // group only.
                 bool isDhcpOn = false;
-                // This local hides the field of the same name inside the loop. After the loop,
-                // tableDetails refers to the form's field again.
-                TableLayoutPanel tableDetails = new TableLayoutPanel();
-                tableDetails.AutoSize = false;
-                tableDetails.AutoSizeMode = AutoSizeMode.GrowAndShrink;
-                tableDetails.RowCount = 0;
-                tableDetails.ColumnCount = 3;
-                tableDetails.RowStyles.Clear();
-                tableDetails.ColumnStyles.Clear();
-                tableDetails.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
+                TableLayoutPanel groupTable = new TableLayoutPanel();
+                groupTable.AutoSize = false;
+                groupTable.AutoSizeMode = AutoSizeMode.GrowAndShrink;
+                groupTable.RowCount = 0;
+                groupTable.ColumnCount = 3;
+                groupTable.RowStyles.Clear();
+                groupTable.ColumnStyles.Clear();
+                groupTable.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
                 {
-                    tableDetails.RowCount++;
-                    tableDetails.RowStyles.Add(new RowStyle(SizeType.AutoSize));
+                    groupTable.RowCount++;
+                    groupTable.RowStyles.Add(new RowStyle(SizeType.AutoSize));
 
                     Label groupLable = new Label();
                     groupLable.Text = groupIds[j];
@@ -155,12 +153,12 @@ namespace KCommDialogs
                     groupLable.Margin = new Padding(3, 9, 3, 9);
                     // The heading spans all three columns so it is not squeezed into the name
                     // column's width.
-                    tableDetails.SetColumnSpan(groupLable, 3);
-                    tableDetails.Controls.Add(groupLable, 0, tableDetails.RowCount);
+                    groupTable.SetColumnSpan(groupLable, 3);
+                    groupTable.Controls.Add(groupLable, 0, groupTable.RowCount);
                 }
 
                 // add headers
-                tableDetails.RowCount++;
+                groupTable.RowCount++;
 
                 Label propertLable = new Label();
                 propertLable.AutoSize = true;
@@ -170,7 +168,7 @@ namespace KCommDialogs
                 propertLable.Anchor = AnchorStyles.Left;
                 propertLable.ForeColor = Color.DarkGray;
                 propertLable.Font = new Font(propertLable.Font.FontFamily, 10, FontStyle.Bold | FontStyle.Underline);
-                tableDetails.Controls.Add(propertLable, 0, tableDetails.RowCount);
+                groupTable.Controls.Add(propertLable, 0, groupTable.RowCount);
 
                 propertLable = new Label();
                 propertLable.AutoSize = true;
@@ -180,9 +178,9 @@ namespace KCommDialogs
                 propertLable.Anchor = AnchorStyles.Left;
                 propertLable.ForeColor = Color.DarkGray;
                 propertLable.Font = new Font(propertLable.Font.FontFamily, 10, FontStyle.Bold | FontStyle.Underline);
-                tableDetails.Controls.Add(propertLable, 1, tableDetails.RowCount);
+                groupTable.Controls.Add(propertLable, 1, groupTable.RowCount);
 
-                tableDetails.RowCount++;
+                groupTable.RowCount++;
 
                 foreach (var detail in generalDetails[j])
                 {
@@ -194,14 +192,14 @@ namespace KCommDialogs
                     if (detail.Value.Contains("ERR"))
                         continue;
 
-                    tableDetails.RowCount++;
-                    tableDetails.RowStyles.Add(new RowStyle(SizeType.AutoSize));
+                    groupTable.RowCount++;
+                    groupTable.RowStyles.Add(new RowStyle(SizeType.AutoSize));
                     Label propertyName = new Label();
                     propertyName.Text = detail.Name;
                     propertyName.Width = 120;
                     propertyName.Anchor = AnchorStyles.Left;
                     propertyName.Font = new Font(propertLable.Font.FontFamily, 9, FontStyle.Bold);
-                    tableDetails.Controls.Add(propertyName, 0, tableDetails.RowCount);
+                    groupTable.Controls.Add(propertyName, 0, groupTable.RowCount);
 
                     if (detail.Name == "DHCP")
                     {
@@ -210,14 +208,14 @@ namespace KCommDialogs
                         checkValue.Tag = detail;
                         // Any trimmed value other than exactly "0" counts as on. For example, "1"
                         // or "2" checks the box.
-                        checkValue.Checked = (detail.Value.Trim() == "0" ? false : true);
+                        checkValue.Checked = detail.Value.Trim() != "0";
 
                         isDhcpOn = checkValue.Checked;
                         checkValue.Enabled = detail.Editable && enableEdit;
                         // Toggling the box sends the change to the device at once. DHCP has no Set
                         // Value button.
                         checkValue.CheckStateChanged += CB_CheckStateChanged;
-                        tableDetails.Controls.Add(checkValue, 1, tableDetails.RowCount);
+                        groupTable.Controls.Add(checkValue, 1, groupTable.RowCount);
 
                     }
                     else
@@ -232,7 +230,7 @@ namespace KCommDialogs
                         editValue.EditText = detail.Value;
                         editValue.Enabled = detail.Editable && enableEdit;
                         editValue.TextChanged += DetailChanged;
-                        tableDetails.Controls.Add(editValue, 1, tableDetails.RowCount);
+                        groupTable.Controls.Add(editValue, 1, groupTable.RowCount);
                     }
                     if (detail.Name != "DHCP")
                     {
@@ -246,24 +244,22 @@ namespace KCommDialogs
                         setValue.Anchor = AnchorStyles.None;
                         setValue.Enabled = false;
                         setValue.Click += SetChangedDetail;
-                        tableDetails.Controls.Add(setValue, 2, tableDetails.RowCount);
+                        groupTable.Controls.Add(setValue, 2, groupTable.RowCount);
                     }
                 }
 
                 if (isDhcpOn)
                 {
-                    foreach (var tmp in tableDetails.Controls)
+                    foreach (var child in groupTable.Controls)
                     {
-                        if (tmp is KEdit)
+                        if (child is KEdit)
                         {
-                            KEdit tmpP = (KEdit)tmp;
-
-                            tmpP.Enabled = false;
+                            ((KEdit)child).Enabled = false;
                         }
                     }
                 }
-                tableDetails.AutoSize = true;
-                tableMaster.Controls.Add(tableDetails, 0, tableMaster.RowCount);
+                groupTable.AutoSize = true;
+                tableMaster.Controls.Add(groupTable, 0, tableMaster.RowCount);
                 tableMaster.RowCount++;
                 tableMaster.AutoSize = true;
             }
@@ -287,8 +283,7 @@ namespace KCommDialogs
             // the send succeeds or fails.
             sendToDevice(change, (cb.Checked ? 1 : 0).ToString());
 
-            Control ctrl = (Control)sender;
-            TableLayoutPanel table = (TableLayoutPanel)ctrl.Parent;
+            TableLayoutPanel table = (TableLayoutPanel)cb.Parent;
 
             if (cb.Checked)
             {
@@ -296,13 +291,11 @@ namespace KCommDialogs
                 {
                     if (child is KEdit)
                     {
-                        KEdit item = (KEdit)child;
-                        item.Enabled = false;
+                        ((KEdit)child).Enabled = false;
                     }
                     if (child is KButton)
                     {
-                        KButton item = (KButton)child;
-                        item.Enabled = false;
+                        ((KButton)child).Enabled = false;
                     }
                 }
             }
@@ -365,7 +358,7 @@ namespace KCommDialogs
         {
             try
             {
-                IPAddress tmp = IPAddress.Parse(ip.Trim());
+                IPAddress.Parse(ip.Trim());
 
                 return true;
             }
@@ -483,9 +476,9 @@ namespace KCommDialogs
             TableLayoutPanel table = (TableLayoutPanel)ctrl.Parent;
 
             // Depends on the button being added right after the edit in the same group table.
-            Control butt = table.GetNextControl(ctrl, true); // the next contorol after txt box is button
+            Control button = table.GetNextControl(ctrl, true); // the next control after txt box is button
 
-            butt.Enabled = true;
+            button.Enabled = true;
         }
 
         protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
