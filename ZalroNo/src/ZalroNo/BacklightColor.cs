@@ -55,7 +55,7 @@ namespace ZalroNo
             {
                 // For example, steps R=2, G=0, B=3 at level 1 give (0xAB, 0x00, 0xFF). At level 0
                 // the result is black.
-                return Color.FromArgb((int)_valueSteps[R], (int)_valueSteps[G], (int)_valueSteps[B]);
+                return Color.FromArgb(_valueSteps[R], _valueSteps[G], _valueSteps[B]);
             }
         }
 

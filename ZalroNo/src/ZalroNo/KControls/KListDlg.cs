@@ -84,45 +84,45 @@ namespace ZalroNo.KControls
             lbItems.RowCount += 1;
             lbItems.RowStyles.Add(new RowStyle(SizeType.AutoSize));
 
-            TableLayoutPanel noCol = new TableLayoutPanel();
-            TableLayoutPanel noRow = new TableLayoutPanel();
+            TableLayoutPanel colTable = new TableLayoutPanel();
+            TableLayoutPanel rowTable = new TableLayoutPanel();
 
-            noCol.AutoSize = false;
-            noCol.AutoSizeMode = AutoSizeMode.GrowAndShrink;
-            noCol.RowCount = 0;
-            noCol.ColumnCount = numColumns;
-            noCol.RowStyles.Clear();
-            noCol.ColumnStyles.Clear();
+            colTable.AutoSize = false;
+            colTable.AutoSizeMode = AutoSizeMode.GrowAndShrink;
+            colTable.RowCount = 0;
+            colTable.ColumnCount = numColumns;
+            colTable.RowStyles.Clear();
+            colTable.ColumnStyles.Clear();
 
             for (int i = 0; i < numColumns; i++)
-                noCol.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
+                colTable.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
 
-            noCol.BackColor = Color.White;
+            colTable.BackColor = Color.White;
 
-            noRow.AutoSize = false;
-            noRow.AutoSizeMode = AutoSizeMode.GrowAndShrink;
-            noRow.RowCount = 1;
-            noRow.RowStyles.Clear();
-            noRow.RowStyles.Add(new RowStyle(SizeType.AutoSize));
-            noRow.ColumnCount = 1;
-            noRow.ColumnStyles.Clear();
-            noRow.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
-            noRow.CellBorderStyle = TableLayoutPanelCellBorderStyle.None;
-            noRow.BackColor = Color.White;
+            rowTable.AutoSize = false;
+            rowTable.AutoSizeMode = AutoSizeMode.GrowAndShrink;
+            rowTable.RowCount = 1;
+            rowTable.RowStyles.Clear();
+            rowTable.RowStyles.Add(new RowStyle(SizeType.AutoSize));
+            rowTable.ColumnCount = 1;
+            rowTable.ColumnStyles.Clear();
+            rowTable.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
+            rowTable.CellBorderStyle = TableLayoutPanelCellBorderStyle.None;
+            rowTable.BackColor = Color.White;
 
             // Rounded up so a last, partly filled row is added too; for example 7 items in 2
             // columns gives 4. A column count of zero throws DivideByZeroException.
-            int noToggles = (items.Count + numColumns - 1) / numColumns;
+            int numRows = (items.Count + numColumns - 1) / numColumns;
 
             int r = 0;
             int c = 0;
 
             for (int i = 0; i < items.Count; i++)
             {
-                if (noCol.RowCount < noToggles)
+                if (colTable.RowCount < numRows)
                 {
-                    noCol.RowCount++;
-                    noCol.RowStyles.Add(new RowStyle(SizeType.AutoSize));
+                    colTable.RowCount++;
+                    colTable.RowStyles.Add(new RowStyle(SizeType.AutoSize));
                 }
 
                     KToggle tgl = new KToggle();
@@ -130,7 +130,7 @@ namespace ZalroNo.KControls
                     tgl.addLabel(items[i], StringAlignment.Center, StringAlignment.Center, false);
                     tgl.selectedClick += selectItem;
 
-                    noCol.Controls.Add(tgl, c, r);
+                    colTable.Controls.Add(tgl, c, r);
                     lstItems.Add(tgl);
 
                 c++;
@@ -145,12 +145,12 @@ namespace ZalroNo.KControls
 
             // AutoSize is turned on only after every toggle is added, so each panel sizes itself
             // to its full content.
-            noCol.AutoSize = true;
+            colTable.AutoSize = true;
 
-            noRow.Controls.Add(noCol);
-            noRow.AutoSize = true;
+            rowTable.Controls.Add(colTable);
+            rowTable.AutoSize = true;
 
-            lbItems.Controls.Add(noRow);
+            lbItems.Controls.Add(rowTable);
             lbItems.AutoSize = true;
 
             lbItems.Visible = true;

@@ -92,7 +92,7 @@ namespace ZalroNo.Publish
                             {
                                 WriteDateTimeToTextFile(workDir, URL_FILE_LAST_MODIFIED_TIME, urlFileLastModifiedTime.Value);
                                 _msiVersion = GetDownloadUpdateFileVersion(updateFile);
-                                var productVersion = Application.ProductVersion.ToString();
+                                var productVersion = Application.ProductVersion;
                                 if (!string.IsNullOrEmpty(_msiVersion) && !string.IsNullOrEmpty(productVersion))
                                 {
                                     var msiVersion = ParseVersion(_msiVersion);
@@ -166,7 +166,7 @@ namespace ZalroNo.Publish
         public static bool IsQA()
         {
             var uriAdress = GetUpdateUriAdress();
-            return !string.IsNullOrEmpty(uriAdress) ? uriAdress.ToLower().Contains("/qa/") : false;
+            return !string.IsNullOrEmpty(uriAdress) && uriAdress.ToLower().Contains("/qa/");
         }
 
         public static bool IsNotUpdatable()
@@ -269,7 +269,7 @@ namespace ZalroNo.Publish
             if (!string.IsNullOrEmpty(workDir))
             {
                 var lastTime = ReadDateTimeFromTextFile(workDir, URL_FILE_LAST_MODIFIED_TIME);
-                return lastTime == null ? false : lastTime == urlFileLastModifiedTime;
+                return lastTime == urlFileLastModifiedTime;
             }
             else
             {

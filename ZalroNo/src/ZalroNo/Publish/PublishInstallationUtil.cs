@@ -45,13 +45,13 @@ namespace ZalroNo.Publish
 
         private static ManifestDescription GetManifestDescription()
         {
-            var eProperty = ApplicationDeployment.CurrentDeployment.UpdatedApplicationFullName.Split(new char[] { '/' }).LastOrDefault();
-            if (eProperty != null)
+            var lastPart = ApplicationDeployment.CurrentDeployment.UpdatedApplicationFullName.Split(new char[] { '/' }).LastOrDefault();
+            if (lastPart != null)
             {
-                var eDeployFile = eProperty.Split(new char[] { ',' }).FirstOrDefault();
-                if (eDeployFile != null)
+                var deployFile = lastPart.Split(new char[] { ',' }).FirstOrDefault();
+                if (deployFile != null)
                 {
-                    var manifestFile = Path.Combine(Application.StartupPath, eDeployFile + ".manifest");
+                    var manifestFile = Path.Combine(Application.StartupPath, deployFile + ".manifest");
                     if (File.Exists(manifestFile))
                     {
                         return new ManifestDescription(manifestFile);
