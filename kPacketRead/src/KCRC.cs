@@ -62,11 +62,11 @@ namespace kPacketRead
             rem = initialValue;
             for (j = 0; j < bytes.Length; j++)
             {
-                UInt16 data = (UInt16)((rem >> 8) ^ (0xff & (UInt16)bytes[j]));
+                UInt16 data = (UInt16)((rem >> 8) ^ bytes[j]);
                 rem = (UInt16)((rem << 8) ^ crc_table[data]);
             }
             Console.WriteLine(" " + bytes.Length / 1024 + "Kb" + " OK");
-            return (int)(rem);
+            return rem;
         }
 
         /// <summary>
@@ -79,7 +79,7 @@ namespace kPacketRead
 
             for (j = 0; j < bytes.Length; j++)
             {
-                file_crc = (UInt16)((file_crc << 8) ^ crc_table[(file_crc >> 8) ^ (0xff & (UInt16)bytes[j])]);
+                file_crc = (UInt16)((file_crc << 8) ^ crc_table[(file_crc >> 8) ^ bytes[j]]);
             }
             return this.file_crc;
         }

@@ -41,8 +41,7 @@ namespace kUpload
             // The command is sent on a separate thread so the UI thread stays free to run the
             // timer and paint the loader image while SendWaitResponse blocks for up to timeOut
             // milliseconds.
-            System.Threading.Thread t = new System.Threading.Thread(sendcommand);
-            t.Start();
+            new System.Threading.Thread(sendcommand).Start();
 		}
 
         private void sendcommand()

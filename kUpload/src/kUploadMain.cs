@@ -57,15 +57,14 @@ namespace kUpload
             ClickOnceToMsiUpdater.KillMsiInstallProcess();
 
             KStyle.K_PORGRAM_NAME = "K-UPLOAD";
-            KStyle.K_PORGRAM_VERSION = Application.ProductVersion.ToString();
-            Version vv = Assembly.GetExecutingAssembly().GetName().Version;
-            DateTime dt = new DateTime(2000, 1, 1);
+            KStyle.K_PORGRAM_VERSION = Application.ProductVersion;
+            Version version = Assembly.GetExecutingAssembly().GetName().Version;
             // Build number counts days from 1 Jan 2000 and Revision counts two-second steps since
             // midnight. Only the date is shown, so the revision part affects the result only near
             // midnight. Example: Build 6000, Revision 21600 gives 2000-01-01 plus 6000 days plus
             // 43200 s, which is 06/06/2016 12:00.
-            DateTime now = dt.AddDays(vv.Build).AddSeconds((vv.Revision) * 2);
-            KStyle.K_PORGRAM_RELEASE_DATE = now.ToString("dd/MM/yyyy");            
+            DateTime releaseDate = new DateTime(2000, 1, 1).AddDays(version.Build).AddSeconds(version.Revision * 2);
+            KStyle.K_PORGRAM_RELEASE_DATE = releaseDate.ToString("dd/MM/yyyy");            
             KStyle.SetStyle(KStyle.K_STYLES.K_SOFTWARE_TECH, KStyle.K_CATEGORY.K_UPGRADE);
             
 			InitializeComponent();
@@ -230,7 +229,6 @@ namespace kUpload
                             // after that call.
                             if (noEthernetDevice)
                             {
-                                noEthernetDevice = true;
                                 ed_udp_local.setEnable(false);
                                 ed_tcp_local.setEnable(false);
                                 ed_ipaddress.setEnable(false);
@@ -874,14 +872,12 @@ namespace kUpload
         /// </summary>
         IPAddress GetIpAddress(KEditIp editIp)
         {
-            IPAddress ipAddress;
             try
             {
                 byte[] octets = editIp.EditText.Split('.').Select(x => byte.Parse(x)).ToArray();
-                if (octets.Count() == 4)
+                if (octets.Length == 4)
                 {
-                    ipAddress = new IPAddress(octets);
-                    return ipAddress;
+                    return new IPAddress(octets);
                 }
             }
             catch
@@ -988,7 +984,7 @@ namespace kUpload
                     currentConnection.Disconnect();
                     Thread.Sleep(500);
                     currentConnection.Connect();
-                    var ver = currentConnection.SendCommandWaitResponse("UNIT_VERSION", true, true);
+                    currentConnection.SendCommandWaitResponse("UNIT_VERSION", true, true);
                 }
                 catch (Exception)
                 {
